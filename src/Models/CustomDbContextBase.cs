@@ -17,7 +17,7 @@ using IDEA.Databases.Interfaces;
 
 namespace IDEA.Databases.Models
 {
-	public abstract class CustomDbContextBase : DbContext, IBasicContext
+	public abstract class CustomDbContextBase : DbContext, IDbContextBase
 	{
 		protected readonly string _migrationAssembly;
 
@@ -40,6 +40,14 @@ namespace IDEA.Databases.Models
 		protected DbContextOptions Options
 		{
 			get;
+		}
+		/// <summary>
+		/// Replaced as a whole when set; by default it maps to this context's own settings.
+		/// </summary>
+		public IDbConfigurationManager Configuration
+		{
+			get;
+			set;
 		}
 
 		public CustomDbContextBase(DatabaseServerType dbType, string migrationAssembly) : base()
@@ -64,6 +72,7 @@ namespace IDEA.Databases.Models
 		private void Initialize()
 		{
 			_indexesDic = new Dictionary<Type, int>();
+			Configuration = new DbConfigurationManager(this);
 		}
 
 		protected static string GetConnectionString(string connName)
@@ -184,15 +193,20 @@ namespace IDEA.Databases.Models
 			}
 		}
 
-		public override Task<int> SaveChangesAsync(CancellationToken cancellationToken = new CancellationToken())
+		public override async Task<int> SaveChangesAsync(CancellationToken cancellationToken = new CancellationToken())
 		{
-			SetAddedIdsTemporaryState(true);
-			Task<int> save = base.SaveChangesAsync(cancellationToken);
-			// The counters are reset as soon as the save starts, before it finishes, and a failed
-			// async save does not clear the temporary flags.
-			ReinitializeIdxCounters();
-
-			return save;
+			try
+			{
+				SetAddedIdsTemporaryState(true);
+				int changes = await base.SaveChangesAsync(cancellationToken);
+				ReinitializeIdxCounters();
+				return changes;
+			}
+			catch (Exception)
+			{
+				SetAddedIdsTemporaryState(false);
+				throw;
+			}
 		}
 
 		private int SaveChangesAndReinitialize()

@@ -1,0 +1,9 @@
+namespace IDEA.CommonModels.Interfaces
+{
+	/// <summary>
+	/// Marks a data context.
+	/// </summary>
+	public interface IBasicContext
+	{
+	}
+}
