@@ -78,18 +78,18 @@ namespace IDEA.Databases.Tests
 			using (var context = new TestContext())
 			{
 				IDbConfigurationManager configuration = ((IDbContextBase)context).Configuration;
+				Assert.True(configuration.AutoDetectChangesEnabled && configuration.LazyLoadingEnabled);
 				configuration.AutoDetectChangesEnabled = false;
 				configuration.LazyLoadingEnabled = false;
 				configuration.EnsureTransactionsForFunctionsAndCommands = false;
-				Assert.False(context.ChangeTracker.AutoDetectChangesEnabled);
-				Assert.False(context.ChangeTracker.LazyLoadingEnabled);
+				Assert.False(context.ChangeTracker.AutoDetectChangesEnabled || context.ChangeTracker.LazyLoadingEnabled);
 				Assert.Equal(AutoTransactionBehavior.Never, context.Database.AutoTransactionBehavior);
+				Assert.False(configuration.AutoDetectChangesEnabled || configuration.LazyLoadingEnabled
+					|| configuration.EnsureTransactionsForFunctionsAndCommands);
 
 				configuration.EnsureTransactionsForFunctionsAndCommands = true;
 				Assert.Equal(AutoTransactionBehavior.WhenNeeded, context.Database.AutoTransactionBehavior);
-				context.ChangeTracker.AutoDetectChangesEnabled = true;
-				context.ChangeTracker.LazyLoadingEnabled = true;
-				Assert.True(configuration.AutoDetectChangesEnabled && configuration.LazyLoadingEnabled);
+				Assert.True(configuration.EnsureTransactionsForFunctionsAndCommands);
 			}
 		}
 	}
