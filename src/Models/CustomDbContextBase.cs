@@ -211,10 +211,10 @@ namespace IDEA.Databases.Models
 
 		private int SaveChangesAndReinitialize()
 		{
-			var resultadoDoPai = base.SaveChanges();
+			var changes = base.SaveChanges();
 			ReinitializeIdxCounters();
 
-			return resultadoDoPai;
+			return changes;
 		}
 
 		protected void SetAddedIdsTemporaryState(bool isTemporary)
