@@ -181,8 +181,7 @@ namespace IDEA.Databases.Models
 				// Added IKeyData ids are marked temporary so the database assigns real keys on
 				// save.
 				SetAddedIdsTemporaryState(true);
-				int changes = SaveChangesAndReinitialize();
-				return changes;
+				return SaveChangesAndReinitialize();
 			}
 			catch (Exception)
 			{
@@ -265,11 +264,8 @@ namespace IDEA.Databases.Models
 
 		private static Func<EntityEntry<TEntity>, ElementTracker<TEntity>> ToElementTracker<TEntity>() where TEntity : class
 		{
-			var elementTrackerGenerator = new Func<EntityEntry<TEntity>, ElementTracker<TEntity>>
-			(entity => new ElementTracker<TEntity>(entity.Entity,
-				EntityStateToElementState(entity.State), GetOriginalValues(entity, entity.State))
-			);
-			return elementTrackerGenerator;
+			return entity => new ElementTracker<TEntity>(entity.Entity,
+				EntityStateToElementState(entity.State), GetOriginalValues(entity, entity.State));
 		}
 
 		private static TEntity GetOriginalValues<TEntity>(EntityEntry<TEntity> entity, EntityState efState)
@@ -284,12 +280,10 @@ namespace IDEA.Databases.Models
 
 		private static ElementState EntityStateToElementState(EntityState efState)
 		{
-			ElementState state =
+			return
 				efState == EntityState.Added ? ElementState.New :
 				efState == EntityState.Modified ? ElementState.Modified :
 				efState == EntityState.Deleted ? ElementState.Deleted : ElementState.Unchanged;
-			
-			return state;
 		}
 		
 		
@@ -339,10 +333,8 @@ namespace IDEA.Databases.Models
 			if (string.IsNullOrWhiteSpace(newName))
 				throw new ArgumentException($"'{nameof(newName)}' cannot be null or whitespace.", nameof(newName));
 
-			var setKeyNameData = Set<TKeyNameData>();
-
 			// The whole set is loaded first so FindAsync and the Local view see every row.
-			await setKeyNameData.LoadAsync();
+			await Set<TKeyNameData>().LoadAsync();
 			var currentElem = await FindAsync<TKeyNameData>(keyNameData.Id);
 
 			if (currentElem is null)
@@ -352,8 +344,7 @@ namespace IDEA.Databases.Models
 			// stored form.
 			currentElem.Name = newName.Trim(); // Considers cleaned name
 
-			IEnumerable<TKeyNameData> set;
-			set = useLocalSet ? Set<TKeyNameData>().Local : Set<TKeyNameData>();
+			IEnumerable<TKeyNameData> set = useLocalSet ? Set<TKeyNameData>().Local : Set<TKeyNameData>();
 			// The filter is chosen by the type of the argument, and soft-deleted rows never count
 			// as name clashes.
 			if (keyNameData is IDeleteable)
@@ -377,7 +368,6 @@ namespace IDEA.Databases.Models
 
 		public async Task<bool> DeleteItems(IEnumerable<object> items)
 		{
-			bool success = true;
 			foreach (var obj in items)
 			{
 				// Stops at the first failure; items already marked stay marked and are not rolled
@@ -386,7 +376,7 @@ namespace IDEA.Databases.Models
 					return false;
 			}
 
-			return success;
+			return true;
 		}
 	}
 }
